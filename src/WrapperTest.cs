@@ -1178,7 +1178,7 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
                 // (offset (height-1)*width*3) and the stride is negative, so the saved bitmap
                 // comes out upright. For 640x480 the start offset is 479*1920 = 919680 bytes. The
                 // stride assumes rows are exactly width*3 bytes with no padding.
-                Bitmap readyImage = new Bitmap(width, height, -width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, new IntPtr(data.ToInt32() + ((height - 1) * width * 3)));
+                Bitmap readyImage = new Bitmap(width, height, -width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, new IntPtr(data.ToInt64() + ((height - 1) * width * 3)));
                 readyImage.Save(stm, System.Drawing.Imaging.ImageFormat.Bmp);
             }
         }
