@@ -14,10 +14,10 @@ namespace Videology
         /// </summary>
         public const int WM_FGEVENTS = 0x8000 + 1;
 
-        public Range GainRange { get { return new Range(0, 255); } }
-        public Range BrightnessRange { get { return new Range(0, 255); } }
-        public Range ContrastRange { get { return new Range(0, 255); } }
-        public RangeF GammaRange { get { return new RangeF(0.5, 2.0); } }
+        public Range GainRange { get { return new Range { Lower = 0, Upper = 255 }; } }
+        public Range BrightnessRange { get { return new Range { Lower = 0, Upper = 255 }; } }
+        public Range ContrastRange { get { return new Range { Lower = 0, Upper = 255 }; } }
+        public RangeF GammaRange { get { return new RangeF { Lower = 0.5, Upper = 2.0 }; } }
 
         public int Gain = 100;
         public int Brightness = 128;

@@ -22,23 +22,11 @@ namespace Videology
     {
         public int Lower;
         public int Upper;
-
-        public Range(int lower, int upper)
-        {
-            Lower = lower;
-            Upper = upper;
-        }
     }
 
     public struct RangeF
     {
         public double Lower;
         public double Upper;
-
-        public RangeF(double lower, double upper)
-        {
-            Lower = lower;
-            Upper = upper;
-        }
     }
 }

@@ -214,8 +214,7 @@ public class ViewerTests
             Ui.Mouse(pic, "Move", 60, 40);
             Ui.Mouse(pic, "Move", 10, 20);
             Ui.Mouse(pic, "Up", 10, 20);
-            Assert.Equal(new[] { 10, 20, 100, 50 }, Region(f));
-            Assert.Equal(new Rectangle(10, 20, 100, 50), (Rectangle)Ui.Field(Ui.Camera(f), "roi"));
+            AssertRegion(f, new Rectangle(10, 20, 100, 50));
         });
     }
 
@@ -230,15 +229,19 @@ public class ViewerTests
             Ui.Mouse(pic, "Down", 10, 20);
             Ui.Mouse(pic, "Move", 13, 80);
             Ui.Mouse(pic, "Up", 13, 80);
-            Assert.Equal(new[] { 0, 0, 640, 480 }, Region(f));
-            Assert.Equal(new Rectangle(0, 0, 640, 480), (Rectangle)Ui.Field(Ui.Camera(f), "roi"));
+            AssertRegion(f, new Rectangle(0, 0, 640, 480));
         });
     }
 
-    private static int[] Region(Form f)
+    /// <summary>
+    /// The region controls and the camera both hold the region.
+    /// </summary>
+    private static void AssertRegion(WrapperTest f, Rectangle region)
     {
-        return new[] { "updXOffset", "updYOffset", "updROIWidth", "updROIHeight" }
-            .Select(name => (int)Ui.Find<NumericUpDown>(f, name).Value).ToArray();
+        Assert.Equal(new[] { region.X, region.Y, region.Width, region.Height },
+            new[] { "updXOffset", "updYOffset", "updROIWidth", "updROIHeight" }
+                .Select(name => (int)Ui.Find<NumericUpDown>(f, name).Value).ToArray());
+        Assert.Equal(region, (Rectangle)Ui.Field(Ui.Camera(f), "roi"));
     }
 
     [Fact]
