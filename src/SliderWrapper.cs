@@ -60,7 +60,7 @@ public class SliderWrapper
     /// at the moment.  The value is always an integer.  The slider control
     /// itself only holds its raw position, so the configured scaling factor
     /// and offset are applied to get the value before returning it.  Setting the
-    /// value sets the track bar position directly.
+    /// value undoes them to set the track bar position.
     /// </summary>
     public int Value {
         get {
@@ -68,7 +68,7 @@ public class SliderWrapper
             return (bar.Value * Scale + Offset);
         }
         set {
-            FromInteger(value);
+            FromInteger((value - Offset) / Scale);
         }
     }
 
@@ -175,8 +175,8 @@ public class SliderWrapper
         }
         else
         {
-            // The label path never raises Changed.
             lab.Text = ToString();
+            OnChanged(EventArgs.Empty);
         }
     }
 

@@ -27,16 +27,28 @@ public class Win32Imports
         out int handle);
 
     /// <summary>
-    /// String overload, for string-valued sub-blocks.
+    /// String overload, for string-valued sub-blocks. The value lies inside pBlock, so it is
+    /// copied out through the pointer overload while the block is pinned, and nothing frees it.
     /// </summary>
-    [
-        DllImport("version.dll", EntryPoint = "VerQueryValue")
-    ]
-    public static extern bool VerQueryValue(
-        [MarshalAs(UnmanagedType.LPArray)] byte[] pBlock,
+    public static bool VerQueryValue(
+        byte[] pBlock,
         string pSubBlock,
         out string pValue,
-        out uint len);
+        out uint len)
+    {
+        GCHandle pin = GCHandle.Alloc(pBlock, GCHandleType.Pinned);
+        try
+        {
+            IntPtr p;
+            bool found = VerQueryValue(pBlock, pSubBlock, out p, out len);
+            pValue = found ? Marshal.PtrToStringAnsi(p) : null;
+            return found;
+        }
+        finally
+        {
+            pin.Free();
+        }
+    }
 
     /// <summary>
     /// Pointer overload, for binary sub-blocks such as the root or translation table.

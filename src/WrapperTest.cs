@@ -1180,6 +1180,7 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
                 // stride assumes rows are exactly width*3 bytes with no padding.
                 Bitmap readyImage = new Bitmap(width, height, -width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, new IntPtr(data.ToInt64() + ((height - 1) * width * 3)));
                 readyImage.Save(stm, System.Drawing.Imaging.ImageFormat.Bmp);
+                readyImage.Dispose();
             }
         }
 
@@ -1214,20 +1215,29 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
 
     private void slContrast_Changed(object sender, EventArgs e)
     {
-        Log.Info( "Set contrast to {0}", slContrast.Value );
-        this.cw.Contrast = slContrast.Value;
+        if( Opened )
+        {
+            Log.Info( "Set contrast to {0}", slContrast.Value );
+            this.cw.Contrast = slContrast.Value;
+        }
     }
 
     private void slBrightness_Changed(object sender, EventArgs e)
     {
-        Log.Info( "Set brightness to {0}", slBrightness.Value );
-        this.cw.Brightness = slBrightness.Value;
+        if( Opened )
+        {
+            Log.Info( "Set brightness to {0}", slBrightness.Value );
+            this.cw.Brightness = slBrightness.Value;
+        }
     }
 
     private void slGamma_Changed(object sender, EventArgs e)
     {
-        Log.Info( "Set gamma to {0}", slGamma.ValueF );
-        this.cw.Gamma = slGamma.ValueF;
+        if( Opened )
+        {
+            Log.Info( "Set gamma to {0}", slGamma.ValueF );
+            this.cw.Gamma = slGamma.ValueF;
+        }
     }
 
     private void btnStartStop_Click(object sender, EventArgs e)
@@ -1373,8 +1383,8 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
 
     private void btnResetPix_Click(object sender, EventArgs e)
     {
-        // Fixed reset values; each slider raises Changed, so they are written to the camera
-        // straight away. Gamma 10 means 1.0.
+        // Fixed reset values; each slider raises Changed, so while the camera is open they are
+        // written to it straight away. Gamma 10 means 1.0.
         this.slGain.Value  = 32;
         this.slBrightness.Value = 64;
         this.slContrast.Value   = 64;

@@ -19,10 +19,10 @@ namespace Videology
         public Range ContrastRange { get { return new Range { Lower = 0, Upper = 255 }; } }
         public RangeF GammaRange { get { return new RangeF { Lower = 0.5, Upper = 2.0 }; } }
 
-        public int Gain = 100;
-        public int Brightness = 128;
-        public int Contrast = 128;
-        public double Gamma = 1.0;
+        public int Gain { get { return gain; } set { gain = WhileOpen(value); } }
+        public int Brightness { get { return brightness; } set { brightness = WhileOpen(value); } }
+        public int Contrast { get { return contrast; } set { contrast = WhileOpen(value); } }
+        public double Gamma { get { return gamma; } set { gamma = WhileOpen(value); } }
         public int Exposure = 60;
         public int FrameRate = 30;
         public IntPtr WindowParent;
@@ -31,6 +31,10 @@ namespace Videology
 
         public int Count { get; private set; }
 
+        private int gain = 100;
+        private int brightness = 128;
+        private int contrast = 128;
+        private double gamma = 1.0;
         private readonly object sync = new object();
         private int opened = -1;
         private Size frameSize = new Size(640, 480);
@@ -68,6 +72,18 @@ namespace Videology
                 throw new ArgumentOutOfRangeException("i", "No camera at this index.");
             }
             opened = i;
+        }
+
+        /// <summary>
+        /// A closed camera takes no picture settings.
+        /// </summary>
+        private T WhileOpen<T>(T value)
+        {
+            if (opened < 0)
+            {
+                throw new InvalidOperationException("No camera is open.");
+            }
+            return value;
         }
 
         private static int Simulated()

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -7,8 +8,16 @@ public class SliderWrapperTests
     [Fact]
     public void Text_ShowsDecimalHexOrFloat_AndFromStringUndoesOffsetAndScale()
     {
+        TrackBar bar = new TrackBar { Maximum = 100 };
         Label label = new Label();
-        SliderWrapper slider = new SliderWrapper(new TrackBar { Maximum = 100 }, label);
+        SliderWrapper slider = new SliderWrapper(bar, label);
+        int changes = 0;
+        slider.Changed += (s, e) => changes++;
+        bar.Value = 20;
+        typeof(TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { EventArgs.Empty });
+        Assert.Equal("20", label.Text);
+        Assert.Equal(1, changes);
+
         slider.Offset = 3;
         slider.Scale = 5;
         slider.FromString("0x35");
@@ -23,7 +32,7 @@ public class SliderWrapperTests
         slider.Float = true;
         slider.ScaleF = 0.25m;
         slider.Offset = 1;
-        slider.Value = 10;
+        slider.Value = 51;
         Assert.Equal("3.5", label.Text);
     }
 

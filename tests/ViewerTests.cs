@@ -113,6 +113,10 @@ public class ViewerTests
         Ui.Run(f =>
         {
             Camera cam = Ui.Camera(f);
+            // Picture settings reach the camera only while it is open.
+            Ui.Find<NumericUpDown>(f, "updGain").Value = 40;
+            Assert.Equal(100, cam.Gain);
+            Ui.Click(f, "btnStartStop");
             Ui.Find<NumericUpDown>(f, "updBrightness").Value = 77;
             Assert.Equal(77, Ui.Find<TrackBar>(f, "trkBrightness").Value);
             Assert.Equal(77, cam.Brightness);
@@ -120,11 +124,6 @@ public class ViewerTests
             Assert.Equal(15, Ui.Find<TrackBar>(f, "trkGamma").Value);
             Assert.Equal(1.5, cam.Gamma);
             Assert.Contains("Set brightness to 77", Ui.LogText());
-
-            // Gain reaches the camera only while it is open.
-            Ui.Find<NumericUpDown>(f, "updGain").Value = 40;
-            Assert.Equal(100, cam.Gain);
-            Ui.Click(f, "btnStartStop");
             Ui.Find<NumericUpDown>(f, "updGain").Value = 41;
             Assert.Equal(41, cam.Gain);
         });
@@ -136,6 +135,10 @@ public class ViewerTests
         Ui.Run(f =>
         {
             Camera cam = Ui.Camera(f);
+            // Before Start only the controls take them.
+            Ui.Click(f, "btnResetPix");
+            Assert.Equal(64, (int)Ui.Find<NumericUpDown>(f, "updBrightness").Value);
+            Assert.Equal(128, cam.Brightness);
             Ui.Click(f, "btnStartStop");
             Ui.Click(f, "btnResetPix");
             Assert.Equal(new object[] { 32, 64, 64, 1.0 }, new object[] { cam.Gain, cam.Brightness, cam.Contrast, cam.Gamma });
