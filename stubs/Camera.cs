@@ -19,10 +19,10 @@ namespace Videology
         public Range ContrastRange { get { return new Range { Lower = 0, Upper = 255 }; } }
         public RangeF GammaRange { get { return new RangeF { Lower = 0.5, Upper = 2.0 }; } }
 
-        public int Gain { get { return gain; } set { gain = WhileOpen(value); } }
-        public int Brightness { get { return brightness; } set { brightness = WhileOpen(value); } }
-        public int Contrast { get { return contrast; } set { contrast = WhileOpen(value); } }
-        public double Gamma { get { return gamma; } set { gamma = WhileOpen(value); } }
+        public int Gain { get { return gain; } set { RequireOpen(); gain = value; } }
+        public int Brightness { get { return brightness; } set { RequireOpen(); brightness = value; } }
+        public int Contrast { get { return contrast; } set { RequireOpen(); contrast = value; } }
+        public double Gamma { get { return gamma; } set { RequireOpen(); gamma = value; } }
         public int Exposure = 60;
         public int FrameRate = 30;
         public IntPtr WindowParent;
@@ -75,15 +75,14 @@ namespace Videology
         }
 
         /// <summary>
-        /// A closed camera takes no picture settings.
+        /// A closed camera takes no picture settings and does not start.
         /// </summary>
-        private T WhileOpen<T>(T value)
+        private void RequireOpen()
         {
             if (opened < 0)
             {
                 throw new InvalidOperationException("No camera is open.");
             }
-            return value;
         }
 
         private static int Simulated()
@@ -154,10 +153,7 @@ namespace Videology
 
         public void Start(CameraMode mode)
         {
-            if (opened < 0)
-            {
-                throw new InvalidOperationException("No camera is open.");
-            }
+            RequireOpen();
             running = true;
             thread = new Thread(Run);
             thread.IsBackground = true;
