@@ -80,7 +80,7 @@ public class SliderWrapper
         get {
             // With ScaleF 0.25 and Offset 1, position 10 reads 3.5.
             return
-                (double) ((decimal)bar.Value * ScaleF + Offset);
+                (double) (bar.Value * ScaleF + Offset);
         }
     }
 
@@ -114,7 +114,7 @@ public class SliderWrapper
         {
             // Inverse of ValueF, truncated toward zero; a result outside the bar range makes
             // TrackBar throw.
-            bar.Value = (int) (((decimal) upDown.Value - Offset) / ScaleF);
+            bar.Value = (int) ((upDown.Value - Offset) / ScaleF);
         } else
         {
             // Integer division truncates, so 54 with Scale 5 and Offset 3 lands on position 10 and
@@ -170,7 +170,7 @@ public class SliderWrapper
             }
             else
             {
-                upDown.Value = (decimal) Value;
+                upDown.Value = Value;
             }
         }
         else

@@ -116,7 +116,7 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
         slGamma = new SliderWrapper(this.trkGamma, this.updGamma);
         slGamma.Changed += new System.EventHandler(this.slGamma_Changed);
         slGamma.Float = true;
-        slGamma.ScaleF = (decimal)0.1;
+        slGamma.ScaleF = 0.1m;
         slGamma.Value = 10;
 
         slXOffset = new SliderWrapper(this.trkXOffset, this.updXOffset );
@@ -169,7 +169,7 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
             trkGamma.Minimum = (int)(r.Lower*10);
             updGamma.Minimum = (decimal)r.Lower;
             trkGamma.Maximum = (int)(r.Upper*10);
-            updGamma.Maximum = (decimal)(r.Upper);
+            updGamma.Maximum = (decimal)r.Upper;
         }
 
         {
@@ -192,7 +192,7 @@ public class WrapperTest : System.Windows.Forms.Form, System.Windows.Forms.IMess
             string s = o.ToString().Substring(2);
             // Adding 0.5 before the int cast rounds to the nearest divisor, so "1/7.5" maps to 8.
             // The fixed en-US culture keeps the decimal point parsing the same on any machine.
-            int divisor = (int)(decimal.Parse( s, myCulture ) + (decimal)0.5);
+            int divisor = (int)(decimal.Parse( s, myCulture ) + 0.5m);
 
             SpeedFromIndex[index] = divisor;
             // IndexFromSpeed is keyed by divisor, so two items that round to the same divisor
