@@ -241,7 +241,8 @@ public class SliderWrapper
 
         // Throws FormatException or OverflowException on bad or too-large text.
         int i = System.Convert.ToInt32(s.Trim(), didHex ? 16 : 10);
-        // Undoes Offset and Scale: "0x35" with Scale 5 and Offset 3 sets position 10.
-        this.FromInteger((i - Offset) / Scale);
+        // The Value setter undoes Offset and Scale: "0x35" with Scale 5 and Offset 3 sets
+        // position 10.
+        this.Value = i;
     }
 }
